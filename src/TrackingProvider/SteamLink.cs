@@ -1,0 +1,62 @@
+/*
+ * Listens for eye-only OSC messages on port 9015 under the "/avatar/parameters/" prefix and writes
+ * gaze and openness into Tracking.EyeData. It uses the same start and stop lifecycle as Babble and
+ * never touches face data.
+ */
+using System.Net;
+using EyeTracking.OSC;
+using EyeTracking.TrackingProvider;
+
+namespace EyeTracking.TrackingProvider;
+
+public class SteamLink : TrackingProvider
+{
+	public override string Name => "Steam Link";
+	public override bool SupportsEye => true;
+	public override bool SupportsFace => false;
+
+	private bool isLoaded;
+	public override bool IsLoaded => this.isLoaded;
+	
+	// https://partner.steamgames.com/doc/steamvr/eyetracking#oscpaths
+	private const string ParameterPrefix = "/avatar/parameters/";
+	private const int Port = 9015;
+
+	private OSCReceiver receiver;
+
+	public override void OnStart()
+	{
+		this.receiver = new OSCReceiver(Port, IPAddress.Any);
+		this.BindAddresses();
+		this.receiver.Start();
+		
+		this.isLoaded = true;
+	}
+
+	public override void OnStop()
+	{
+		this.isLoaded = false;
+		this.receiver?.Dispose();
+		this.receiver = null;
+	}
+
+	private void BindAddresses()
+	{
+		this.BindEyeAddresses();
+	}
+
+	private void BindEyeAddresses()
+	{
+		var eye = Tracking.EyeData;
+		
+		this.receiver.Bind($"{ParameterPrefix}RightEyeX", value => eye.Right.GazeX = value.GetFloat(0));
+		// Unlike Babble, values are converted: Y is negated and the lid value is inverted. For
+		// example, RightEyeY 0.3 gives GazeY -0.3, and RightEyeLid 0.25 gives Openness 0.75.
+		this.receiver.Bind($"{ParameterPrefix}RightEyeY", value => eye.Right.GazeY = -value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}RightEyeLid", value => eye.Right.Openness = 1f - value.GetFloat(0));
+		
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeX", value => eye.Left.GazeX = value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeY", value => eye.Left.GazeY = -value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeLid", value => eye.Left.Openness = 1f - value.GetFloat(0));
+	}
+}

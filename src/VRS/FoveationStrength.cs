@@ -1,0 +1,15 @@
+/*
+ * Three foveation strength levels, numbered from Low 0 to High 2.
+ */
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+
+namespace EyeTracking.VRS
+{
+    internal enum FoveationStrength
+    {
+        Low = 0,
+        Medium = 1,
+        High = 2
+    }
+}
