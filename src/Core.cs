@@ -11,6 +11,9 @@ using EyeTracking.VRS;
 using EyeTracking.BoneMenu;
 using MelonLoader;
 
+[assembly: MelonInfo(typeof(EyeTracking.Core), "EyeTracking", "1.0.0", "EyeTracking")]
+[assembly: MelonGame("Stress Level Zero", "BONELAB")]
+
 namespace EyeTracking
 {
     internal class Core : MelonMod
