@@ -110,11 +110,11 @@ namespace EyeTracking.BlendShapes
             Apply(d.EyeClosedRight, d.EyeClosedRightMultiplier, 1.0f - r.Openness);
             Apply(d.EyeClosedLeft, d.EyeClosedLeftMultiplier, 1.0f - l.Openness);
             Apply(d.EyeClosed, d.EyeClosedMultiplier, 1.0f - c.Openness);
-            // Per-eye pupil slots take the diameter normalised to this eye data's
+            // Pupil slots, per eye and combined, take the diameter normalised to this eye data's
             // MinDilation..MaxDilation range.
             Apply(d.PupilDilationRight, d.PupilDilationRightMultiplier, NormalizePupil(eye, r.PupilDiameterMm));
             Apply(d.PupilDilationLeft, d.PupilDilationLeftMultiplier, NormalizePupil(eye, l.PupilDiameterMm));
-            Apply(d.PupilDilation, d.PupilDilationMultiplier, c.PupilDiameterMm);
+            Apply(d.PupilDilation, d.PupilDilationMultiplier, NormalizePupil(eye, c.PupilDiameterMm));
 
             // PupilWeight turns a diameter into a signed value around NeutralPupilMm, and
             // ApplySigned sends the positive part to dilation and the negative part to constrict.
