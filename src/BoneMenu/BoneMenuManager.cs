@@ -154,6 +154,10 @@ internal class BoneMenuManager
         SupportsFace = page.CreateFunction(
             "Supports Face: " + currentProvider.SupportsFace, Color.white,
             null);
+
+        // Each provider gets a page of its own, named after it, for its own settings.
+        foreach (var provider in Core.Instance.TrackingProviderManager.Providers)
+            provider.CreateMenu(page.CreatePage(provider.Name, Color.cyan, 0, true));
     }
 
     /// <summary>
