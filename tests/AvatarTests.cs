@@ -16,6 +16,24 @@ public class AvatarTests
     private static void Press(string page, string element)
         => ModSession.Element<Element>(ModSession.Page("Eye Tracking", page), element).Press();
 
+    /// <summary>A descriptor authored on the session's avatar: nothing mapped, multipliers 1.</summary>
+    private static AvatarExpressionDescriptor Authored(ModSession session)
+    {
+        var descriptor = session.Scene.Avatar.gameObject.AddComponent<AvatarExpressionDescriptor>();
+        ExpressionAutoMapper.ResetSlots(descriptor);
+        ExpressionAutoMapper.ResetMultipliers(descriptor);
+        descriptor.skinnedMeshRenderer.Value = session.Scene.AvatarRenderer;
+        return descriptor;
+    }
+
+    /// <summary>Turning eye tracking off for a frame clears the gaze and vergence that earlier frames kept.</summary>
+    private static void ClearGaze(ModSession session)
+    {
+        Press("Eye Tracking", "Enabled");
+        session.Frames();
+        Press("Eye Tracking", "Enabled");
+    }
+
     private static (AvatarExpressionDescriptor Descriptor, SkinnedMeshRenderer Renderer) Descriptor(params string[] names)
     {
         var avatar = new GameObject("Avatar");
@@ -78,10 +96,7 @@ public class AvatarTests
     public void An_authored_descriptor_keeps_its_hand_set_indices_and_multipliers()
     {
         using var session = new ModSession();
-        var descriptor = session.Scene.Avatar.gameObject.AddComponent<AvatarExpressionDescriptor>();
-        ExpressionAutoMapper.ResetSlots(descriptor);
-        ExpressionAutoMapper.ResetMultipliers(descriptor);
-        descriptor.skinnedMeshRenderer.Value = session.Scene.AvatarRenderer;
+        var descriptor = Authored(session);
         descriptor.JawOpen.Value = Shape("mouthFunnel");
         descriptor.JawOpenMultiplier.Value = 0.5f;
         Tracking.FaceData.JawOpen = 0.8f;
@@ -137,10 +152,7 @@ public class AvatarTests
     {
         using var session = new ModSession();
         var rig = session.Scene.ControllerRig;
-        // Eye tracking off clears the gaze and vergence kept from earlier frames.
-        Press("Eye Tracking", "Enabled");
-        session.Frames();
-        Press("Eye Tracking", "Enabled");
+        ClearGaze(session);
         var eye = Tracking.EyeData;
         (eye.Left.GazeX, eye.Left.GazeY, eye.Right.GazeX, eye.Right.GazeY) = (0.05f, 0.1f, -0.05f, 0.1f);
         rig.vrRoot.localScale = new Vector3(2f, 2f, 2f);
@@ -229,10 +241,7 @@ public class AvatarTests
     public void The_applier_clamps_multipliers_splits_signed_slots_and_normalises_pupils()
     {
         using var session = new ModSession();
-        var descriptor = session.Scene.Avatar.gameObject.AddComponent<AvatarExpressionDescriptor>();
-        ExpressionAutoMapper.ResetSlots(descriptor);
-        ExpressionAutoMapper.ResetMultipliers(descriptor);
-        descriptor.skinnedMeshRenderer.Value = session.Scene.AvatarRenderer;
+        var descriptor = Authored(session);
         (descriptor.JawOpen.Value, descriptor.JawOpenMultiplier.Value) = (0, 3f);
         (descriptor.MouthClosed.Value, descriptor.MouthClosedMultiplier.Value) = (1, -1f);
         (descriptor.JawX_Pos.Value, descriptor.JawX_Neg.Value) = (2, 3);
@@ -266,9 +275,7 @@ public class AvatarTests
     {
         using var session = new ModSession();
         var rig = session.Scene.ControllerRig;
-        Press("Eye Tracking", "Enabled");
-        session.Frames();
-        Press("Eye Tracking", "Enabled");
+        ClearGaze(session);
         var eye = Tracking.EyeData;
         (eye.Left.GazeX, eye.Right.GazeX) = (0.05f, -0.05f);
         session.Frames();

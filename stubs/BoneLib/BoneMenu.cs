@@ -110,100 +110,57 @@ public sealed class FunctionElement : Element
     public override void Press(bool reverse = false) => callback?.Invoke();
 }
 
-public sealed class BoolElement : Element
+/// <summary>An element holding a value that a press steps to the next one.</summary>
+public abstract class ValueElement<T> : Element
 {
-    private readonly Action<bool> callback;
+    private readonly Func<T, bool, T> step;
+    private readonly Action<T> callback;
 
-    internal BoolElement(string name, Color color, bool value, Action<bool> callback) : base(name, color)
+    private protected ValueElement(string name, Color color, T value, Func<T, bool, T> step, Action<T> callback) : base(name, color)
     {
         Value = value;
+        this.step = step;
         this.callback = callback;
     }
 
-    public bool Value { get; private set; }
+    public T Value { get; private set; }
 
-    public override string Display => Value.ToString();
+    public override string Display => Convert.ToString(Value, System.Globalization.CultureInfo.InvariantCulture);
 
     public override void Press(bool reverse = false)
     {
-        Value = !Value;
+        Value = step(Value, reverse);
         callback?.Invoke(Value);
     }
 }
 
-public sealed class IntElement : Element
+public sealed class BoolElement : ValueElement<bool>
 {
-    private readonly int increment;
-    private readonly int minValue;
-    private readonly int maxValue;
-    private readonly Action<int> callback;
-
-    internal IntElement(string name, Color color, int value, int increment, int minValue, int maxValue, Action<int> callback) : base(name, color)
-    {
-        Value = value;
-        this.increment = increment;
-        this.minValue = minValue;
-        this.maxValue = maxValue;
-        this.callback = callback;
-    }
-
-    public int Value { get; private set; }
-
-    public override string Display => Value.ToString();
-
-    public override void Press(bool reverse = false)
-    {
-        Value = Math.Clamp(Value + (reverse ? -increment : increment), minValue, maxValue);
-        callback?.Invoke(Value);
-    }
+    internal BoolElement(string name, Color color, bool value, Action<bool> callback)
+        : base(name, color, value, (current, _) => !current, callback) { }
 }
 
-public sealed class FloatElement : Element
+public sealed class IntElement : ValueElement<int>
 {
-    private readonly float increment;
-    private readonly float minValue;
-    private readonly float maxValue;
-    private readonly Action<float> callback;
-
-    internal FloatElement(string name, Color color, float value, float increment, float minValue, float maxValue, Action<float> callback) : base(name, color)
-    {
-        Value = value;
-        this.increment = increment;
-        this.minValue = minValue;
-        this.maxValue = maxValue;
-        this.callback = callback;
-    }
-
-    public float Value { get; private set; }
-
-    public override string Display => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-
-    public override void Press(bool reverse = false)
-    {
-        Value = Math.Clamp(Value + (reverse ? -increment : increment), minValue, maxValue);
-        callback?.Invoke(Value);
-    }
+    internal IntElement(string name, Color color, int value, int increment, int minValue, int maxValue, Action<int> callback)
+        : base(name, color, value, (current, reverse) => Math.Clamp(current + (reverse ? -increment : increment), minValue, maxValue), callback) { }
 }
 
-public sealed class EnumElement : Element
+public sealed class FloatElement : ValueElement<float>
 {
-    private readonly Action<Enum> callback;
+    internal FloatElement(string name, Color color, float value, float increment, float minValue, float maxValue, Action<float> callback)
+        : base(name, color, value, (current, reverse) => Math.Clamp(current + (reverse ? -increment : increment), minValue, maxValue), callback) { }
+}
 
-    internal EnumElement(string name, Color color, Enum value, Action<Enum> callback) : base(name, color)
+public sealed class EnumElement : ValueElement<Enum>
+{
+    internal EnumElement(string name, Color color, Enum value, Action<Enum> callback)
+        : base(name, color, value, Next, callback) { }
+
+    private static Enum Next(Enum current, bool reverse)
     {
-        Value = value;
-        this.callback = callback;
-    }
-
-    public Enum Value { get; private set; }
-
-    public override string Display => Value.ToString();
-
-    public override void Press(bool reverse = false)
-    {
-        var values = Enum.GetValues(Value.GetType());
-        var index = Array.IndexOf(values, Value) + (reverse ? values.Length - 1 : 1);
-        Value = (Enum)values.GetValue(index % values.Length);
-        callback?.Invoke(Value);
+        var values = Enum.GetValues(current.GetType());
+        var index = Array.IndexOf(values, current) + (reverse ? values.Length - 1 : 1);
+        return (Enum)values.GetValue(index % values.Length);
     }
 }
