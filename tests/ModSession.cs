@@ -2,7 +2,8 @@
  * Starts the mod as the example host does (its Scene, MelonLoader's loader part) in a working
  * folder of its own, so the preferences file starts empty unless a test reuses the folder, and
  * captures what the mod logs. Dispose stops what the mod left running (its provider's socket, its
- * native hooks), unregisters the melons and clears the menu, so the next session starts afresh.
+ * native hooks, the microphone), unregisters the melons and clears the menu, so the next session
+ * starts afresh.
  */
 using System.Reflection;
 using BoneLib.BoneMenu;
@@ -75,6 +76,9 @@ internal sealed class ModSession : IDisposable
         foreach (var melon in melons)
             melon.Unregister();
         BoneLib.BoneMenu.Page.Root.RemoveAll();
+        foreach (var device in UnityEngine.Microphone.devices)
+            UnityEngine.Microphone.End(device);
+        UnityEngine.Microphone.DeviceFolder = null;
         Tracking.VisemeData.Reset();
         Console.SetOut(console);
     }

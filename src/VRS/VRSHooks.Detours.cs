@@ -109,8 +109,9 @@ namespace EyeTracking.VRS
         {
             if (!States.TryGetValue(resource, out ResourceState state))
             {
-                // Resources past the limit are left to the game.
-                if (States.Count >= MaxTrackedResources) return false;
+                // Resources the game has replaced are never seen again; forgetting them all keeps the
+                // set bounded, and a live resource is added back on its next frame.
+                if (States.Count >= MaxTrackedResources) States.Clear();
                 States[resource] = state = new ResourceState();
             }
 
