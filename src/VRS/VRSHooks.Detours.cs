@@ -38,8 +38,8 @@ namespace EyeTracking.VRS
                     xrPtr = xrValue;
                 }
 
-                // The centres belong to this camera and pass; the passes set up for another
-                // camera do not get them.
+                // The centres belong to this camera and pass, and exist only while foveated
+                // rendering is active; the passes set up for another camera do not get them.
                 centersCamera = cameraPtr;
                 centersXR = xrPtr;
                 hasCenters = Manager.IsActive && transform != null && xr != null
@@ -57,7 +57,7 @@ namespace EyeTracking.VRS
             try
             {
                 ReadCamera(renderingData, out IntPtr cameraValue, out IntPtr xrValue);
-                if (Manager.IsActive && hasCenters && cameraValue == centersCamera && xrValue == centersXR)
+                if (hasCenters && cameraValue == centersCamera && xrValue == centersXR)
                     *(Vector4*)(self + eyeCoordsOffset) = centers;
             }
             catch (Exception ex)
@@ -142,7 +142,6 @@ namespace EyeTracking.VRS
             IntPtr tablePtr = *(IntPtr*)(resource + tablePtrOffset);
             Buffer.MemoryCopy((void*)own, (void*)tablePtr, TableLength * sizeof(int), TableLength * sizeof(int));
             state.Modified = false;
-            state.Strength = null;
             return true;
         }
     }

@@ -45,13 +45,8 @@ public sealed class GameObject : Object
 {
     private readonly List<Component> components = new();
 
-    public GameObject(string name)
-    {
-        this.name = name;
-        transform = AddComponent<Transform>();
-    }
+    public GameObject(string name) => transform = AddComponent<Transform>();
 
-    public string name { get; set; }
     public Transform transform { get; }
     public bool activeSelf { get; private set; } = true;
 
