@@ -1,8 +1,8 @@
 /*
  * The example host: plays the game and MelonLoader for the mod. It builds the scene, loads the mod
- * and any other mod assemblies named on its command line, runs about 60 frames a second and reads
- * commands from standard input between frames: the menu (menu, open, press, back), show, scene and
- * quit.
+ * and any other mod assemblies named on its command line, loads a first scene as the game does when
+ * it starts, runs about 60 frames a second and reads commands from standard input between frames:
+ * the menu (menu, open, press, back), show, scene and quit.
  *
  *   dotnet run --project example -- [--names <file>] [--mic <folder>] [<mod.dll> ...]
  */
@@ -29,6 +29,8 @@ for (var i = 0; i < args.Length; i++)
 
 var scene = new Scene(File.ReadAllLines(namesFile).Select(line => line.Trim()).Where(line => line.Length > 0));
 Scene.LoadMods(mods);
+// The game loads its first scene right after MelonLoader has initialized the melons.
+Scene.LoadScene("scene");
 Menu.OpenPage(Page.Root);
 Console.WriteLine("Commands: menu, open <n>, press <n> [-], back, show, scene, quit");
 PrintPage();
