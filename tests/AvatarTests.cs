@@ -189,6 +189,7 @@ public class AvatarTests
     [InlineData("Brow_Right_Up", "browrightup", "browrightup", "browup", Side.Right)]
     [InlineData("Eye_Left_Right", "eyeleftright", "eyeleftright", "eyeleftright", Side.None)]
     [InlineData("Node.001.Blink", "blink", "blink", "blink", Side.None)]
+    [InlineData("Node.001.eyeBlink.L", "eyeblinkl", "eyeblinkl", "eyeblink", Side.Left)]
     [InlineData("Body.001", "body001", "body", "body", Side.None)]
     [InlineData("VRCBlink2", "vrcblink2", "blink", "blink", Side.None)]
     [InlineData("L", "l", "l", "l", Side.None)]

@@ -185,12 +185,15 @@ internal sealed class BlendShapeName
             || char.IsUpper(previous) && char.IsUpper(current) && char.IsLower(next);
     }
 
-    /// <summary>Drops a <c>mesh.</c> or <c>Node.001.</c> prefix; a <c>.</c> that opens a number is left in place.</summary>
+    /// <summary>Drops a <c>mesh.</c> or <c>Node.001.</c> prefix; a <c>.</c> that opens a number or a side is left in place.</summary>
     private static string StripMeshPrefix(string name)
     {
         // Only the last dot counts: Node.001.Blink gives Blink, while Body.001 keeps its dot
-        // because no letter follows it.
+        // because no letter follows it. A dotted side (Blink.L) is part of the name, so the dot
+        // before it counts instead.
         var dot = name.LastIndexOf('.');
+        if (dot > 0 && SideWords.ContainsKey(name[(dot + 1)..].ToLowerInvariant()))
+            dot = name.LastIndexOf('.', dot - 1);
         if (dot < 0) return name;
         for (var i = dot + 1; i < name.Length; i++)
             if (char.IsLetter(name[i]))
