@@ -428,19 +428,19 @@ namespace EyeTracking.BlendShapes
         /// </summary>
         private static void Apply(Il2CppValueField<int> index, Il2CppValueField<float> multiplier, float trackingValue)
         {
-            int valueIndex = index.Value;
+            int shapeIndex = index.Value;
             // A negative or too-large index means the slot has no usable shape on this mesh, so it
             // is skipped without error.
-            if (valueIndex < 0 || valueIndex >= blendShapeCount)
+            if (shapeIndex < 0 || shapeIndex >= blendShapeCount)
                 return;
             // A NaN reading is turned into 0, so it writes weight 0 instead of reaching the clamp
             // below.
             if (float.IsNaN(trackingValue))
                 trackingValue = 0f;
-            float value = Mathf.Clamp(multiplier.Value, MinMultiplier, MaxMultiplier);
+            float clampedMultiplier = Mathf.Clamp(multiplier.Value, MinMultiplier, MaxMultiplier);
             // The weight is clamp01(input × multiplier) × 100. Input 0.7 with multiplier 1.5 gives
             // 1.05, clamped to 1 and written as 100; input 0.4 with multiplier 0.5 gives 20.
-            renderer.SetBlendShapeWeight(valueIndex, Mathf.Clamp01(trackingValue * value) * 100f);
+            renderer.SetBlendShapeWeight(shapeIndex, Mathf.Clamp01(trackingValue * clampedMultiplier) * 100f);
         }
 
         /// <summary>

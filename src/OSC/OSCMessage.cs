@@ -307,18 +307,18 @@ public readonly struct OSCMessage
         // pos equals end when the datagram is only an address, and then there are no tags.
         if (pos < end && buffer[pos] == ',')
         {
-            int nul2 = Array.IndexOf(buffer, (byte)0, pos, end - pos);
-            if (nul2 < 0)
+            int tagsNul = Array.IndexOf(buffer, (byte)0, pos, end - pos);
+            if (tagsNul < 0)
             {
                 return false;
             }
 
             tagsOffset = pos + 1;
             // tagsLength excludes the comma, so ",if" gives 2 tags.
-            tagsLength = nul2 - tagsOffset;
+            tagsLength = tagsNul - tagsOffset;
             // The comma, tags and NUL are padded as one string, e.g. ",if" plus NUL is Pad4(4) = 4
             // bytes.
-            argsOffset = pos + Pad4(nul2 - pos + 1);
+            argsOffset = pos + Pad4(tagsNul - pos + 1);
         }
 
         if (argsOffset > end)

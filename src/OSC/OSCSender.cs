@@ -244,8 +244,8 @@ public sealed class OSCSender : IDisposable
     private static int WriteString(byte[] buffer, int offset, string value)
     {
         // The string, its NUL and its padding, e.g. "abc" takes 4 bytes and "abcd" takes 8.
-        int pos = OSCMessage.Pad4(value.Length + 1);
-        if (offset + pos > buffer.Length)
+        int paddedLength = OSCMessage.Pad4(value.Length + 1);
+        if (offset + paddedLength > buffer.Length)
         {
             throw new InvalidOperationException("OSC message exceeds max packet size.");
         }
@@ -258,8 +258,8 @@ public sealed class OSCSender : IDisposable
         }
 
         // The pad covers the NUL and the rest alignment.
-        buffer.AsSpan(offset + value.Length, pos - value.Length).Clear();
-        return offset + pos;
+        buffer.AsSpan(offset + value.Length, paddedLength - value.Length).Clear();
+        return offset + paddedLength;
     }
 
     /// <summary>Closes the socket.</summary>

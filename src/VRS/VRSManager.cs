@@ -112,8 +112,8 @@ namespace EyeTracking.VRS
             Vector3 leftView = leftRay;
             Vector3 rightView = rightRay;
             // With one view per pass, the pass id selects the eye.
-            int eyes = viewCount - 1;
-            if (eyes == 0)
+            int lastView = viewCount - 1;
+            if (lastView == 0)
             {
                 if (xr.multipassId == 1) leftView = rightView;
                 rightView = leftView;
@@ -121,7 +121,7 @@ namespace EyeTracking.VRS
             // If either eye fails to project, the method returns false with centers left at
             // default.
             if (!TryCenter(camera, xr, 0, leftView, out Vector2 left)) return false;
-            if (!TryCenter(camera, xr, eyes, rightView, out Vector2 right)) return false;
+            if (!TryCenter(camera, xr, lastView, rightView, out Vector2 right)) return false;
 
             centers = new Vector4(left.x, left.y, right.x, right.y);
             return true;

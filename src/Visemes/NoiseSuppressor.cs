@@ -113,14 +113,14 @@ namespace EyeTracking.Visemes
             float omega = 2f * MathF.PI * frequency / sampleRate;
             // This is the biquad alpha for Q = √0.5, a Butterworth response; all coefficients are
             // normalized by a0 = 1 + alpha.
-            float q = MathF.Sin(omega) / (2f * MathF.Sqrt(0.5f));
+            float alpha = MathF.Sin(omega) / (2f * MathF.Sqrt(0.5f));
             float cosine = MathF.Cos(omega);
-            float scale = 1f + q;
+            float scale = 1f + alpha;
             b0 = (1f + cosine) / 2f / scale;
             b1 = -(1f + cosine) / scale;
             b2 = b0;
             a1 = -2f * cosine / scale;
-            a2 = (1f - q) / scale;
+            a2 = (1f - alpha) / scale;
         }
 
         private float HighPass(float x)
