@@ -118,14 +118,14 @@ namespace EyeTracking.VRS
             IntPtr tablePtr = *(IntPtr*)(resource + tablePtrOffset);
             int maxRate = *(int*)(resource + maxRateOffset);
             FoveationStrength strength = Manager.Strength;
-            if (state.Modified && state.TablePtr == tablePtr && state.Strength == strength && state.Key == maxRate)
+            if (state.Modified && state.TablePtr == tablePtr && state.Strength == strength && state.MaxRate == maxRate)
                 return false;
 
             WriteTable(tablePtr, maxRate, strength);
             state.Modified = true;
             state.TablePtr = tablePtr;
             state.Strength = strength;
-            state.Key = maxRate;
+            state.MaxRate = maxRate;
             return true;
         }
 

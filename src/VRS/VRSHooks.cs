@@ -104,7 +104,7 @@ namespace EyeTracking.VRS
         private sealed class ResourceState
         {
             internal bool Modified;
-            internal int Key;
+            internal int MaxRate;
             internal IntPtr TablePtr;
             internal FoveationStrength? Strength;
         }
