@@ -87,8 +87,7 @@ internal sealed class BlendShapeName
             words.RemoveAt(0);
         var whole = string.Concat(words);
 
-        string stem;
-        var side = FindSide(words, whole, out stem);
+        var side = FindSide(words, whole, out var stem);
         return new BlendShapeName(ExpressionSlots.Normalize(name), whole, stem, side);
     }
 

@@ -179,7 +179,6 @@ public static class ExpressionAutoMapper
     /// </summary>
     private sealed class Assignment
     {
-        private readonly string[] names;
         /// <summary>
         /// taken[i] becomes true once blendshape i serves some slot.
         /// </summary>
@@ -187,7 +186,6 @@ public static class ExpressionAutoMapper
 
         public Assignment(int[] current, string[] names)
         {
-            this.names = names;
             Indices = (int[])current.Clone();
             taken = new bool[names.Length];
             // Shapes already used by existing indices count as taken; Unmapped values and indices

@@ -278,7 +278,7 @@ public sealed class OSCReceiver : IDisposable
     private void Dispatch(in OSCMessage message)
     {
         ReadOnlySpan<byte> address = message.Address;
-        Action<OSCMessage> callback = null;
+        Action<OSCMessage> callback;
         // The byte comparison guards against hash collisions accidentally dispatching to a wrong binding
         if (_bindings.TryGetValue(Hash(address), out Binding binding) && address.SequenceEqual(binding.Address))
         {
