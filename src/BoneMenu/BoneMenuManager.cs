@@ -8,6 +8,7 @@
  */
 using BoneLib.BoneMenu;
 using EyeTracking.UserData;
+using EyeTracking.VRS;
 using UnityEngine;
 
 namespace EyeTracking.BoneMenu;
@@ -291,7 +292,7 @@ internal class BoneMenuManager
                 });
         // Steps by 2 between 10 and 70; for example, one press up from 30 gives 32.
         FoveatedRenderingArea = page.CreateInt("Area", Color.white,
-            preferences.VRSArea.Value, 2, 10, 70,
+            preferences.VRSArea.Value, 2, VRSManager.MinArea, VRSManager.MaxArea,
             area =>
             {
                 preferences.SetVRSArea(area);
@@ -301,7 +302,7 @@ internal class BoneMenuManager
         FoveatedRenderingStrength = page.CreateEnum("Strength", Color.white,
             preferences.VRSStrength.Value, strength =>
             {
-                preferences.SetVRSStrength((global::EyeTracking.VRS.FoveationStrength)strength);
+                preferences.SetVRSStrength((FoveationStrength)strength);
             });
         // Unlike the other toggles, this one also passes the new state to VRSManager.SetDebugView
         // straight away, besides saving it.
