@@ -7,7 +7,6 @@
  * Tracking Provider page is opened.
  */
 using BoneLib.BoneMenu;
-using EyeTracking.UserData;
 using EyeTracking.VRS;
 using UnityEngine;
 

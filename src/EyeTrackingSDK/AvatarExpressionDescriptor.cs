@@ -9,9 +9,7 @@
  */
 using MelonLoader;
 using UnityEngine;
-using Il2CppInterop.Runtime.Attributes;
 using Il2CppInterop.Runtime.InteropTypes.Fields;
-using UnityEngine.Rendering.Universal;
 namespace EyeTracking.EyeTrackingSDK
 {
     /// <summary>

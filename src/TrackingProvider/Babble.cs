@@ -7,7 +7,6 @@
  */
 using System.Net;
 using EyeTracking.OSC;
-using EyeTracking.TrackingProvider;
 
 namespace EyeTracking.TrackingProvider;
 

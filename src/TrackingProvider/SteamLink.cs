@@ -5,7 +5,6 @@
  */
 using System.Net;
 using EyeTracking.OSC;
-using EyeTracking.TrackingProvider;
 
 namespace EyeTracking.TrackingProvider;
 

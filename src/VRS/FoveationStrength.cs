@@ -1,9 +1,6 @@
 /*
  * Three foveation strength levels, numbered from Low 0 to High 2.
  */
-using UnityEngine;
-using UnityEngine.Rendering.Universal;
-
 namespace EyeTracking.VRS
 {
     internal enum FoveationStrength

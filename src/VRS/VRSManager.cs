@@ -6,7 +6,6 @@
  * and reapplies the debug view.
  */
 using EyeTracking.Data;
-using EyeTracking.TrackingProvider;
 using Il2CppSLZ.Bonelab.SaveData;
 using Il2CppSLZ.Graphics2.VRS;
 using UnityEngine;
