@@ -71,117 +71,117 @@ public class Babble : TrackingProvider
 		
 		// GetFloat(0) reads the message's first argument, and gaze and lid values pass through
 		// unchanged: 0.8 on RightEyeLid sets Right.Openness to 0.8.
-		this.receiver.Bind($"{ParameterPrefix}RightEyeX", value => eye.Right.GazeX = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}RightEyeY", value => eye.Right.GazeY = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}RightEyeLid", value => eye.Right.Openness = value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}RightEyeX", message => eye.Right.GazeX = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}RightEyeY", message => eye.Right.GazeY = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}RightEyeLid", message => eye.Right.Openness = message.GetFloat(0));
 		
-		this.receiver.Bind($"{ParameterPrefix}LeftEyeX", value => eye.Left.GazeX = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}LeftEyeY", value => eye.Left.GazeY = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}LeftEyeLid", value => eye.Left.Openness = value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeX", message => eye.Left.GazeX = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeY", message => eye.Left.GazeY = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeLid", message => eye.Left.Openness = message.GetFloat(0));
 	}
 
 	private void BindFaceAddresses()
 	{
 		var face = Tracking.FaceData;
 		
-		this.receiver.Bind($"{ParameterPrefix}LeftEyeWiden", value => face.EyeWideLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}RightEyeWiden", value => face.EyeWideRight = value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeWiden", message => face.EyeWideLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}RightEyeWiden", message => face.EyeWideRight = message.GetFloat(0));
 		
 		// One address drives two fields: the same value goes to both brow lowerer and brow pinch
 		// on that side.
-		this.receiver.Bind($"{ParameterPrefix}LeftEyeLower", value =>
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeLower", message =>
 		{
-			face.BrowLowererLeft = value.GetFloat(0);
-			face.BrowPinchLeft = value.GetFloat(0);
+			face.BrowLowererLeft = message.GetFloat(0);
+			face.BrowPinchLeft = message.GetFloat(0);
 		});
-		this.receiver.Bind($"{ParameterPrefix}RightEyeLower", value =>
+		this.receiver.Bind($"{ParameterPrefix}RightEyeLower", message =>
 		{
-			face.BrowLowererRight = value.GetFloat(0);
-			face.BrowPinchRight = value.GetFloat(0);
+			face.BrowLowererRight = message.GetFloat(0);
+			face.BrowPinchRight = message.GetFloat(0);
 		});
 		
 		// Each address from here to tongueTwistRight feeds the one field whose name matches it
 		// apart from the case of the first letter.
-		this.receiver.Bind($"{ParameterPrefix}cheekPuffLeft", value => face.CheekPuffLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}cheekPuffRight", value => face.CheekPuffRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}cheekSuckLeft", value => face.CheekSuckLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}cheekSuckRight", value => face.CheekSuckRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}jawOpen", value => face.JawOpen = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}jawForward", value => face.JawForward = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}jawLeft", value => face.JawLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}jawRight", value => face.JawRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}noseSneerLeft", value => face.NoseSneerLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}noseSneerRight", value => face.NoseSneerRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthFrownLeft", value => face.MouthFrownLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthFrownRight", value => face.MouthFrownRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthDimpleLeft", value => face.MouthDimpleLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthDimpleRight", value => face.MouthDimpleRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthUpperUpLeft", value => face.MouthUpperUpLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthUpperUpRight", value => face.MouthUpperUpRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthLowerDownLeft", value => face.MouthLowerDownLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthLowerDownRight", value => face.MouthLowerDownRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthPressLeft", value => face.MouthPressLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthPressRight", value => face.MouthPressRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthStretchLeft", value => face.MouthStretchLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthStretchRight", value => face.MouthStretchRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueOut", value => face.TongueOut = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueUp", value => face.TongueUp = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueDown", value => face.TongueDown = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueLeft", value => face.TongueLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueRight", value => face.TongueRight = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueRoll", value => face.TongueRoll = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueBendDown", value => face.TongueBendDown = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueCurlUp", value => face.TongueCurlUp = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueSquish", value => face.TongueSquish = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueFlat", value => face.TongueFlat = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueTwistLeft", value => face.TongueTwistLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}tongueTwistRight", value => face.TongueTwistRight = value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}cheekPuffLeft", message => face.CheekPuffLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}cheekPuffRight", message => face.CheekPuffRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}cheekSuckLeft", message => face.CheekSuckLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}cheekSuckRight", message => face.CheekSuckRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}jawOpen", message => face.JawOpen = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}jawForward", message => face.JawForward = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}jawLeft", message => face.JawLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}jawRight", message => face.JawRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}noseSneerLeft", message => face.NoseSneerLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}noseSneerRight", message => face.NoseSneerRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthFrownLeft", message => face.MouthFrownLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthFrownRight", message => face.MouthFrownRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthDimpleLeft", message => face.MouthDimpleLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthDimpleRight", message => face.MouthDimpleRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthUpperUpLeft", message => face.MouthUpperUpLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthUpperUpRight", message => face.MouthUpperUpRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthLowerDownLeft", message => face.MouthLowerDownLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthLowerDownRight", message => face.MouthLowerDownRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthPressLeft", message => face.MouthPressLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthPressRight", message => face.MouthPressRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthStretchLeft", message => face.MouthStretchLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthStretchRight", message => face.MouthStretchRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueOut", message => face.TongueOut = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueUp", message => face.TongueUp = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueDown", message => face.TongueDown = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueLeft", message => face.TongueLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueRight", message => face.TongueRight = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueRoll", message => face.TongueRoll = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueBendDown", message => face.TongueBendDown = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueCurlUp", message => face.TongueCurlUp = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueSquish", message => face.TongueSquish = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueFlat", message => face.TongueFlat = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueTwistLeft", message => face.TongueTwistLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}tongueTwistRight", message => face.TongueTwistRight = message.GetFloat(0));
 		
 		// mouthFunnel is written to all four lip funnel quadrants, and mouthPucker below is
 		// handled the same way, so upper and lower lips always get equal values.
-		this.receiver.Bind($"{ParameterPrefix}mouthFunnel", value =>
+		this.receiver.Bind($"{ParameterPrefix}mouthFunnel", message =>
 		{
-			face.LipFunnelUpperLeft = value.GetFloat(0);
-			face.LipFunnelUpperRight = value.GetFloat(0);
-			face.LipFunnelLowerLeft = value.GetFloat(0);
-			face.LipFunnelLowerRight = value.GetFloat(0);
+			face.LipFunnelUpperLeft = message.GetFloat(0);
+			face.LipFunnelUpperRight = message.GetFloat(0);
+			face.LipFunnelLowerLeft = message.GetFloat(0);
+			face.LipFunnelLowerRight = message.GetFloat(0);
 		});
-		this.receiver.Bind($"{ParameterPrefix}mouthPucker", value =>
+		this.receiver.Bind($"{ParameterPrefix}mouthPucker", message =>
 		{
-			face.LipPuckerUpperLeft = value.GetFloat(0);
-			face.LipPuckerUpperRight = value.GetFloat(0);
-			face.LipPuckerLowerLeft = value.GetFloat(0);
-			face.LipPuckerLowerRight = value.GetFloat(0);
+			face.LipPuckerUpperLeft = message.GetFloat(0);
+			face.LipPuckerUpperRight = message.GetFloat(0);
+			face.LipPuckerLowerLeft = message.GetFloat(0);
+			face.LipPuckerLowerRight = message.GetFloat(0);
 		});
 		// A left or right mouth shift sets both the upper and lower fields on that side to one
 		// value.
-		this.receiver.Bind($"{ParameterPrefix}mouthLeft", value =>
+		this.receiver.Bind($"{ParameterPrefix}mouthLeft", message =>
 		{
-			face.MouthUpperLeft = value.GetFloat(0);
-			face.MouthLowerLeft = value.GetFloat(0);
+			face.MouthUpperLeft = message.GetFloat(0);
+			face.MouthLowerLeft = message.GetFloat(0);
 		});
-		this.receiver.Bind($"{ParameterPrefix}mouthRight", value =>
+		this.receiver.Bind($"{ParameterPrefix}mouthRight", message =>
 		{
-			face.MouthUpperRight = value.GetFloat(0);
-			face.MouthLowerRight = value.GetFloat(0);
+			face.MouthUpperRight = message.GetFloat(0);
+			face.MouthLowerRight = message.GetFloat(0);
 		});
 		// Lip roll addresses map to the LipSuck fields and cover both sides of that lip.
-		this.receiver.Bind($"{ParameterPrefix}mouthRollUpper", value =>
+		this.receiver.Bind($"{ParameterPrefix}mouthRollUpper", message =>
 		{
-			face.LipSuckUpperLeft = value.GetFloat(0);
-			face.LipSuckUpperRight = value.GetFloat(0);
+			face.LipSuckUpperLeft = message.GetFloat(0);
+			face.LipSuckUpperRight = message.GetFloat(0);
 		});
-		this.receiver.Bind($"{ParameterPrefix}mouthRollLower", value =>
+		this.receiver.Bind($"{ParameterPrefix}mouthRollLower", message =>
 		{
-			face.LipSuckLowerLeft = value.GetFloat(0);
-			face.LipSuckLowerRight = value.GetFloat(0);
+			face.LipSuckLowerLeft = message.GetFloat(0);
+			face.LipSuckLowerRight = message.GetFloat(0);
 		});
 		// The remaining addresses go to fields with different names: shrug to MouthRaiser, close
 		// to MouthClosed and smile to MouthCornerPull.
-		this.receiver.Bind($"{ParameterPrefix}mouthShrugUpper", value => face.MouthRaiserUpper = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthShrugLower", value => face.MouthRaiserLower = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthClose", value => face.MouthClosed = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthSmileLeft", value => face.MouthCornerPullLeft = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}mouthSmileRight", value => face.MouthCornerPullRight = value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthShrugUpper", message => face.MouthRaiserUpper = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthShrugLower", message => face.MouthRaiserLower = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthClose", message => face.MouthClosed = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthSmileLeft", message => face.MouthCornerPullLeft = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}mouthSmileRight", message => face.MouthCornerPullRight = message.GetFloat(0));
 	}
 }

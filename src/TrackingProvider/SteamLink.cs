@@ -48,14 +48,14 @@ public class SteamLink : TrackingProvider
 	{
 		var eye = Tracking.EyeData;
 		
-		this.receiver.Bind($"{ParameterPrefix}RightEyeX", value => eye.Right.GazeX = value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}RightEyeX", message => eye.Right.GazeX = message.GetFloat(0));
 		// Unlike Babble, values are converted: Y is negated and the lid value is inverted. For
 		// example, RightEyeY 0.3 gives GazeY -0.3, and RightEyeLid 0.25 gives Openness 0.75.
-		this.receiver.Bind($"{ParameterPrefix}RightEyeY", value => eye.Right.GazeY = -value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}RightEyeLid", value => eye.Right.Openness = 1f - value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}RightEyeY", message => eye.Right.GazeY = -message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}RightEyeLid", message => eye.Right.Openness = 1f - message.GetFloat(0));
 		
-		this.receiver.Bind($"{ParameterPrefix}LeftEyeX", value => eye.Left.GazeX = value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}LeftEyeY", value => eye.Left.GazeY = -value.GetFloat(0));
-		this.receiver.Bind($"{ParameterPrefix}LeftEyeLid", value => eye.Left.Openness = 1f - value.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeX", message => eye.Left.GazeX = message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeY", message => eye.Left.GazeY = -message.GetFloat(0));
+		this.receiver.Bind($"{ParameterPrefix}LeftEyeLid", message => eye.Left.Openness = 1f - message.GetFloat(0));
 	}
 }
