@@ -115,10 +115,10 @@ namespace EyeTracking.VRS
         /// </summary>
         internal static void Attach()
         {
-            int data = ValueFieldOffset<RenderingData>("cameraData");
+            int cameraDataOffset = ValueFieldOffset<RenderingData>("cameraData");
 
-            cameraOffset = data + ValueFieldOffset<CameraData>("camera");
-            xrOffset = data + ValueFieldOffset<CameraData>("xr");
+            cameraOffset = cameraDataOffset + ValueFieldOffset<CameraData>("camera");
+            xrOffset = cameraDataOffset + ValueFieldOffset<CameraData>("xr");
             eyeCoordsOffset = FieldOffset<VRSRenderFeature.VRSSetGlobals>("eyeCoords");
             resourceOffset = FieldOffset<VRSRenderFeature.VRSInitialize>("SRR");
             regenOffset = FieldOffset<VRSRenderFeature.VRSInitialize>("regenSRR");
